@@ -27,7 +27,7 @@ namespace ConfigSync
         string? ReloadCustomCommand = null,
         string? Version = null);
 
-    internal sealed record ConfigFileRecord(
+    public sealed record ConfigFileRecord(
         string Name,
         string RelativePath);
 
