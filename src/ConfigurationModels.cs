@@ -38,4 +38,8 @@ namespace ConfigSync
         bool IsSource,
         bool IsTarget,
         IReadOnlyList<LegacyPluginRecord>? Plugins = null);
+
+    internal sealed record LegacyPluginRecord(
+        string Name,
+        string RelativePath);
 }

@@ -84,7 +84,7 @@ internal static class ServerStore
                         null))
                 .ToList();
 
-            return new AppSettingsRecord(servers, plugins, Settings: null);
+            return new AppSettingsRecord(servers, plugins, GlobalSettings: null);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or JsonException)
         {

@@ -50,9 +50,9 @@ internal static class RconReloadService
         string customCommand,
         CancellationToken cancellationToken)
     {
-        // Checked before the password is decrypted or any socket is opened, so a None plugin never
+        // Checked before the password is decrypted or any socket is opened, so a NotSupported plugin never
         // reaches the server.
-        if (method == PluginReloadMethodType.None)
+        if (method == PluginReloadMethodType.NotSupported)
         {
             return ReloadOutcome.Failure("Live reload is not supported for this plugin. Skipped to avoid crashing the server.");
         }

@@ -10,7 +10,7 @@ namespace ConfigSync.Rcon;
 /// <summary>
 /// Dialog that pushes a plugin reload (and optionally surrounding notifications)
 /// to several servers at once. Only plugins whose <see cref="PluginReloadMethodType"/>
-/// is not <see cref="PluginReloadMethodType.None"/> are offered.
+/// is not <see cref="PluginReloadMethodType.NotSupported"/> are offered.
 /// </summary>
 internal partial class ReloadPluginDialog : FluentWindow
 {
@@ -32,9 +32,9 @@ internal partial class ReloadPluginDialog : FluentWindow
 
         var allPlugins = plugins.ToList();
         _totalPluginCount = allPlugins.Count;
-        // Plugins with method None are filtered out here, and the service also rejects them.
+        // Plugins with method NotSupported are filtered out here, and the service also rejects them.
         var listedPlugins = allPlugins
-            .Where(p => p.ReloadMethod != PluginReloadMethodType.None)
+            .Where(p => p.ReloadMethod != PluginReloadMethodType.NotSupported)
             .ToList();
         foreach (var plugin in listedPlugins)
         {

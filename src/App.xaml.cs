@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace ConfigSync;
+
+public partial class App : Application
+{
+}
