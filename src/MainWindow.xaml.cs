@@ -1,4 +1,3 @@
-using System.IO;
 using System.Windows;
 using ConfigSync.Rcon;
 using Wpf.Ui.Controls;
