@@ -171,25 +171,22 @@ public partial class MainWindow
             [ObservableProperty]
             private bool isTarget;
 
-            [ObservableProperty]
-            private string? rconHost;
-
-            [ObservableProperty]
-            private int rconPort;
-
-            [ObservableProperty]
-            private string? rconEncryptedPasswordBase64;
-
             internal ServerItem(ServerRecord record)
             {
                 name = record.Name;
                 path = record.Path;
                 isSource = record.IsSource;
                 isTarget = record.IsTarget;
-                rconHost = record.RconHost;
-                rconPort = record.RconPort;
-                rconEncryptedPasswordBase64 = record.RconEncryptedPasswordBase64;
+                RconHost = record.RconHost;
+                RconPort = record.RconPort;
+                RconEncryptedPasswordBase64 = record.RconEncryptedPasswordBase64;
             }
+
+            public string? RconHost { get; set; }
+
+            public int RconPort { get; set; }
+
+            public string? RconEncryptedPasswordBase64 { get; set; }
 
             /// <summary>True with a host, a port above 0 and a stored password.</summary>
             public bool HasRconCredentials =>

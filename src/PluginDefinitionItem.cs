@@ -5,29 +5,27 @@ namespace ConfigSync;
 /// <summary>One plugin in the list, as PluginDefinitionRecord stores it.</summary>
 public partial class PluginDefinitionItem : ObservableObject
 {
-    [ObservableProperty]
-    private string rootRelativePath;
-
+    /// <summary>Shown for the selected plugin, so a rescan raises a change.</summary>
     [ObservableProperty]
     private IReadOnlyList<ConfigFileRecord> configFiles;
-
-    [ObservableProperty]
-    private PluginReloadMethodType reloadMethod;
-
-    [ObservableProperty]
-    private string? reloadCustomCommand;
 
     internal PluginDefinitionItem(PluginDefinitionRecord record)
     {
         Name = record.Name;
-        rootRelativePath = record.RootRelativePath;
+        RootRelativePath = record.RootRelativePath;
         configFiles = record.ConfigFiles;
-        reloadMethod = record.ReloadMethod;
-        reloadCustomCommand = record.ReloadCustomCommand;
+        ReloadMethod = record.ReloadMethod;
+        ReloadCustomCommand = record.ReloadCustomCommand;
         Version = record.Version;
     }
 
     public string Name { get; }
+
+    public string RootRelativePath { get; set; }
+
+    public PluginReloadMethodType ReloadMethod { get; set; }
+
+    public string? ReloadCustomCommand { get; set; }
 
     public string? Version { get; }
 
