@@ -123,8 +123,10 @@ internal static class PluginScanner
 
         var current = parent;
         // Walks up until the next parent is a "Plugins" folder or the server root, so a file
-        // nested deep under "Plugins/Foo" still maps to "Plugins/Foo".
-        while (current.Parent is not null
+        // nested deep under "Plugins/Foo" still maps to "Plugins/Foo"; a file directly in the
+        // server root maps to the root.
+        while (!PathsEqual(current.FullName, serverPath)
+               && current.Parent is not null
                && !current.Parent.Name.Equals("Plugins", StringComparison.OrdinalIgnoreCase)
                && !PathsEqual(current.Parent.FullName, serverPath))
         {

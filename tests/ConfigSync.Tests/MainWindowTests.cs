@@ -38,16 +38,18 @@ public sealed class MainWindowTests : SettingsTest
     }
 
     [Fact]
-    public void ScanWithoutArkApiFolderTakesTheWholeServerAndPutsConfigsFilesUnderTheirPlugin()
+    public void ScanWithoutArkApiFolderTakesTheWholeServerAndPutsConfigsFilesUnderTheirPluginAndRootFilesUnderTheServer()
     {
         Write("b/Plugins/Foo/Configs/settings.ini", "x=1");
+        Write("b/server.cfg", "x=1");
         var viewModel = ViewModelWithServer("b", out var server);
 
         viewModel.ScanPlugins(server);
 
-        var foo = Assert.Single(viewModel.Plugins);
-        Assert.Equal("Foo", foo.Name);
+        Assert.Equal(["b", "Foo"], viewModel.Plugins.Select(plugin => plugin.Name).Order());
+        var foo = viewModel.Plugins.Single(plugin => plugin.Name == "Foo");
         Assert.Equal(Path.Combine("Plugins", "Foo", "Configs", "settings.ini"), Assert.Single(foo.ConfigFiles).RelativePath);
+        Assert.Equal("server.cfg", Assert.Single(viewModel.Plugins.Single(plugin => plugin.Name == "b").ConfigFiles).RelativePath);
     }
 
     [Fact]
