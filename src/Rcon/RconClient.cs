@@ -52,8 +52,7 @@ internal sealed class RconClient : IDisposable
 
         // Send auth request (SERVERDATA_AUTH).
         var id = NextId();
-        // Packet type 3 is the auth request.
-        await SendPacketAsync(id, 3, password, timeout, cancellationToken).ConfigureAwait(false);
+        await SendPacketAsync(id, (int)RconPacketType.Auth, password, timeout, cancellationToken).ConfigureAwait(false);
 
         // Some servers send an empty SERVERDATA_RESPONSE_VALUE before the auth response; skip it.
         // We read until we get a SERVERDATA_AUTH_RESPONSE, waiting up to 5 packets.
@@ -62,7 +61,7 @@ internal sealed class RconClient : IDisposable
         for (var attempt = 0; attempt < 5; attempt++)
         {
             var packet = await ReadPacketAsync(timeout, cancellationToken).ConfigureAwait(false);
-            if (packet.Type == 2) // SERVERDATA_AUTH_RESPONSE
+            if (packet.Type == (int)RconPacketType.ExecCommandOrAuthResponse) // SERVERDATA_AUTH_RESPONSE
             {
                 authResponse = packet;
                 break;
@@ -87,7 +86,7 @@ internal sealed class RconClient : IDisposable
             throw new RconConnectionException("The RCON client is not connected.");
 
         var id = NextId();
-        await SendPacketAsync(id, 2, command, timeout, cancellationToken).ConfigureAwait(false); // SERVERDATA_EXECCOMMAND
+        await SendPacketAsync(id, (int)RconPacketType.ExecCommandOrAuthResponse, command, timeout, cancellationToken).ConfigureAwait(false); // SERVERDATA_EXECCOMMAND
         var response = await ReadPacketAsync(timeout, cancellationToken).ConfigureAwait(false);
         return response.Body;
     }
