@@ -166,6 +166,6 @@ internal static class RconReloadService
     /// by "load: Loaded".
     /// </summary>
     private static string FormatResponses(params (string Label, string Text)[] parts) =>
-        string.Join(Environment.NewLine, System.Linq.Enumerable.Select(parts, p =>
+        string.Join(Environment.NewLine, parts.Select(p =>
             string.IsNullOrWhiteSpace(p.Text) ? p.Label + ": OK" : p.Label + ": " + p.Text));
 }
