@@ -4,5 +4,5 @@ namespace ConfigSync
 	internal sealed record DiscoveredPlugin(
 		string PluginName,
 		string RootRelativePath,
-		List<(string Name, string Path)> Configs);
+		List<(string Name, string RelativePath)> Configs);
 }

@@ -71,7 +71,7 @@ public partial class MainWindow
 
             foreach (var found in discovered)
             {
-                var configFiles = found.Configs.Select(config => new ConfigFileRecord(config.Name, config.Path)).ToList();
+                var configFiles = found.Configs.Select(config => new ConfigFileRecord(config.Name, config.RelativePath)).ToList();
                 var known = Plugins.FirstOrDefault(plugin => plugin.Name.Equals(found.PluginName, StringComparison.OrdinalIgnoreCase));
                 if (known is null)
                 {
